@@ -8,6 +8,7 @@ using UnityEngine;
 public class BloodyFaceSystem : MonoBehaviour
 {
     private bool waitingForPlayHand;
+    private Coroutine checkCoroutine;
     private System.Collections.Generic.HashSet<int> bloodyLuckyDice = new System.Collections.Generic.HashSet<int>();
     private System.Collections.Generic.HashSet<int> diceInCombination = new System.Collections.Generic.HashSet<int>();
 
@@ -34,9 +35,9 @@ public class BloodyFaceSystem : MonoBehaviour
         diceInCombination.Clear();
         bloodyLuckyDice.Clear();
         waitingForPlayHand = true;
-        // Each roll starts its own coroutine; a second roll before the hand is played leaves two
-        // waiting, and both are released by one PlayHandEvent.
-        StartCoroutine(CheckBloodyFaces(e.FaceIndices));
+        // Each roll replaces the check of the previous roll, so only the played roll gives days.
+        if (checkCoroutine != null) StopCoroutine(checkCoroutine);
+        checkCoroutine = StartCoroutine(CheckBloodyFaces(e.FaceIndices));
     }
 
     void OnPlayHand(PlayHandEvent e)
@@ -73,10 +74,13 @@ public class BloodyFaceSystem : MonoBehaviour
         {
             // faces[i] must be a valid index into entries; otherwise this throws inside the
             // coroutine.
-            bool isBloody = GameStateManager.Instance.symbolConfig.entries[faces[i]].isBloody;
+            var entry = GameStateManager.Instance.symbolConfig.entries[faces[i]];
             // Index i is the die's position in the roll and is matched against the indices carried
             // by the combination event.
-            bool isInCombination = bloodyLuckyDice.Contains(i);
+            bool isInCombination = diceInCombination.Contains(i);
+            // A die of a bloody-lucky combination gets its days through its crit reel instead.
+            if (entry.isBloody && isInCombination && !bloodyLuckyDice.Contains(i))
+                EventBus.Publish(new DayRestoredEvent { DaysRestored = entry.daysToRestore, DaysRemaining = 0, SourceDiceIndex = i });
         }
     }
 

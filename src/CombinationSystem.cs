@@ -361,8 +361,8 @@ public class CombinationSystem : MonoBehaviour
 
         // эвент на лаки харфе
         var type = luckyFaces.Count >= 3
-            ? CombinationFoundEvent.CombinationType.LuckyHarfe3
-            : CombinationFoundEvent.CombinationType.LuckyHarfe;
+            ? CombinationFoundEvent.CombinationType.LuckyTripleMixed
+            : CombinationFoundEvent.CombinationType.LuckyPairMixed;
 
         // публикуем событие с костяхамм, которые в комбо
         EventBus.Publish(new CombinationFoundEvent

@@ -77,6 +77,8 @@ public class CombinationFoundEvent
         LuckyTripleMixed,// 3 удачных разных чисел
         // Кровавая комбинация
         BloodyLuckyCombo,// 5 одинаковых удачных + 2 кровавых
+        StiristUP,       // 5 подряд по порядку броска
+        StiristDown,     // 5 подряд вне порядка броска
     }
 
     public CombinationType Type;

@@ -299,10 +299,25 @@ public class GameStateManager : MonoBehaviour
     {
         // Защита: если забег уже идёт — не перезапускаем
         if (CurrentRound > 0) return;
+        // Стартовые дни персонажа; 0 — остаются дни из инспектора
+        if (e.StartingDays > 0) startingDays = e.StartingDays;
         StartGame();
+        // Стартовые грани персонажа идут в пул игрока (вместе с обычными из InitPlayerPool)
+        foreach (var face in e.StartingFaces ?? Array.Empty<CharacterConfig.StartingFace>())
+        {
+            int index = CharacterConfig.FindFaceIndex(symbolConfig, face.type, face.value);
+            if (index >= 0) AddToDicePool(index);
+        }
         // Joker slots are cleared only on a character-driven start; a direct StartGame call keeps
         // the previous jokers.
         for (int i = 0; i < jokerSlots.Length; i++) ClearJoker(i);
+        // Старшие кости персонажа — в свободные слоты по порядку
+        foreach (string id in e.SeniorDiceIds ?? Array.Empty<string>())
+        {
+            int die = jokerConfig != null ? jokerConfig.FindIndexById(id) : -1;
+            int slot = Array.IndexOf(jokerSlots, -1);
+            if (die >= 0 && slot >= 0) SetJoker(slot, die);
+        }
     }
 
     private void OnRiskResolved(RiskResolvedEvent e)

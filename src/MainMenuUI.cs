@@ -119,7 +119,14 @@ public class MainMenuUI : MonoBehaviour
             Debug.LogError("[MainMenu] CharacterConfig не назначен — стартовать некем");
             return;
         }
+        StartRun(character);
+    }
 
+    /// <summary>
+    /// Старт забега этим персонажем: RunContext + CharacterConfirmedEvent, меню скрывается.
+    /// </summary>
+    public void StartRun(CharacterConfig.CharacterEntry character)
+    {
         RunContext.CharacterId = character.id;
         RunContext.FaceSlotLimit = character.faceSlotLimit;
         RunContext.StartingDays = character.startingDays;

@@ -84,7 +84,7 @@ public class ReelSelector : MonoBehaviour
     private void OnClick()
     {
         // Не позволяем выбирать во время анимации
-        if (reel != null && reel.State != ReelState.Idle) return;
+        if (reel != null && reel.State != SlotReel.ReelState.Idle) return;
 
         SetSelected(!IsSelectedForReroll);
     }

@@ -86,7 +86,23 @@ public class SlotSymbolConfig : ScriptableObject
         public int diceValue = 1;
     }
 
-    public SymbolEntry[] entries;
+    public SymbolEntry[] entries = DefaultEntries();
+
+    /// <summary>
+    /// Грани по умолчанию: d1–d6 каждого вида — обычные, удачи, кровавые, жертвы, кары, риска.
+    /// Особые грани реже обычных и попадают в пул игрока только стартовыми гранями персонажа.
+    /// </summary>
+    static SymbolEntry[] DefaultEntries()
+    {
+        var list = new List<SymbolEntry>();
+        for (int v = 1; v <= 6; v++) list.Add(new SymbolEntry { name = $"Кость {v}", diceValue = v, weight = 10 });
+        for (int v = 1; v <= 6; v++) list.Add(new SymbolEntry { name = $"Удача {v}", diceValue = v, weight = 5, isLucky = true, critChance = 0.25f, critMultiplier = 2 });
+        for (int v = 1; v <= 6; v++) list.Add(new SymbolEntry { name = $"Кровь {v}", diceValue = v, weight = 5, isBloody = true, daysToRestore = 2 });
+        for (int v = 1; v <= 6; v++) list.Add(new SymbolEntry { name = $"Жертва {v}", diceValue = v, weight = 5, isSacrifice = true });
+        for (int v = 1; v <= 6; v++) list.Add(new SymbolEntry { name = $"Кара {v}", diceValue = v, weight = 5, isKara = true });
+        for (int v = 1; v <= 6; v++) list.Add(new SymbolEntry { name = $"Риск {v}", diceValue = v, weight = 5, isRisk = true, riskWinPoints = 10, riskLoseDays = 10 });
+        return list.ToArray();
+    }
 
     // ── Условные рамки по типам граней ──────────────────────────────────────
     [Header("Рамки типов граней")]
