@@ -70,31 +70,47 @@ public abstract class SceneTest : IDisposable
     }
 
     /// <summary>Starts a run from the menu without the intro and the tutorial, with no senior dice, up to the first roll.</summary>
-    protected void StartPlainRun(params string[] faces)
+    protected void StartPlainRun(params string[] faces) => StartRunWith(new string[0], faces);
+
+    /// <summary>Same, with these senior dice put in the joker slots (as a character would) before the first roll lands.</summary>
+    protected void StartRunWith(string[] dieIds, params string[] faces)
     {
         TutorialController.RunRequested = false;   // the menu's tutorial toggle, unchecked
         Force(faces);
         Run("call MainMenuUI StartRunImmediately");
-        for (int i = 0; i < State.jokerSlots.Length; i++) State.ClearJoker(i);
+        for (int i = 0; i < State.jokerSlots.Length; i++)
+            State.SetJoker(i, i < dieIds.Length ? State.jokerConfig.FindIndexById(dieIds[i]) : -1);
         WaitForRoll();
     }
 
+    /// <summary>Waits for the next roll and for the reels (and any senior die acting on them) to settle.</summary>
     protected void WaitForRoll()
     {
-        int seen = 0;
-        Action<DiceRolledEvent> onRoll = _ => seen++;
-        EventBus.Subscribe(onRoll);
-        WaitUntil(() => seen > 0 && !Scene.SlotMachine.IsSpinning);
-        EventBus.Unsubscribe(onRoll);
-        EngineLoop.Frame();
+        var rolls = Record<DiceRolledEvent>();
+        WaitUntil(() => rolls.Count > 0);
+        WaitIdle();
     }
 
+    protected void WaitIdle()
+    {
+        do
+        {
+            WaitUntil(() => !Scene.SlotMachine.IsSpinning);
+            EngineLoop.Run(0.1f);
+        } while (Scene.SlotMachine.IsSpinning);
+    }
+
+    protected int Face(CharacterConfig.FaceType type, int value) => CharacterConfig.FindFaceIndex(State.symbolConfig, type, value);
+
+    protected int[] ReelFaces() => System.Array.ConvertAll(Scene.SlotMachine.reels, r => r.ResultSymbolIndex);
+
     /// <summary>Presses Play Hand and waits until the hand has been scored.</summary>
-    protected void PlayHand()
+    protected void PlayHand(bool scored = true)
     {
         var done = Record<HandAnimationCompletedEvent>();
         Run("click PlayHand");
-        WaitUntil(() => done.Count > 0);
+        if (scored) WaitUntil(() => done.Count > 0);
+        else { EngineLoop.Run(10f); Assert.Empty(done); }
     }
 
     protected string Text(string path) => Host.Find(path).GetComponent<UnityEngine.UI.Text>().text;
