@@ -335,21 +335,6 @@ public class CombinationSystem : MonoBehaviour
                 });
                 luckyGroupFound = true;
             }
-            else if (count == 1)
-            {
-                float CritBonus = 0.05f;
-                bonusCritChance += CritBonus;
-
-                EventBus.Publish(new CombinationFoundEvent
-                {
-                    Type = CombinationFoundEvent.CombinationType.LuckyPairSame,
-                    DiceIndices = DiceIndices,
-                    ScoreMultiplier = 0,
-                    CritBonus = 0.05f,
-                    BonusBaseScore = 00
-                });
-                luckyGroupFound = true;
-            }
         }
 
         if (luckyGroupFound) return;
