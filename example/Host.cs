@@ -73,6 +73,9 @@ public sealed class Host
     public void Look(string name)
     {
         GameObject scope = name == null ? null : Find(name) ?? throw new ArgumentException($"no active object '{name}'");
+        // The named object's own picture, by its placeholder sprite's name (a joker slot's die, a card)
+        var image = scope?.GetComponent<Image>();
+        if (image != null && image.enabled && image.sprite != null) output.WriteLine($"{PathOf(scope)}: [{image.sprite.name}]");
         foreach (var go in EngineLoop.Objects)
         {
             if (!go.activeInHierarchy || (scope != null && !IsUnder(go, scope))) continue;
