@@ -34,6 +34,7 @@ public class RunTests : SceneTest
     [Fact]
     public void SpecialFaces_ComeUpOnTheReels_WithinAFewRolls()
     {
+        Random.InitState(7);
         TutorialController.RunRequested = false;
         Run("call MainMenuUI StartRunImmediately");
         var rolls = Record<DiceRolledEvent>();
