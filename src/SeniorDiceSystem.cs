@@ -61,6 +61,15 @@ public class SeniorDiceSystem : MonoBehaviour
 
     private int SlotCount => GameStateManager.Instance != null ? GameStateManager.Instance.jokerSlots.Length : 0;
 
+    // Слоты, в которых надета кость с этим эффектом
+    private List<int> SlotsWith(JokerConfig.JokerEffect effect)
+    {
+        var slots = new List<int>();
+        for (int slot = 0; slot < SlotCount; slot++)
+            if (Entry(slot)?.effect == effect) slots.Add(slot);
+        return slots;
+    }
+
     private void Used(int slot, JokerConfig.JokerEntry entry)
     {
         Debug.Log($"[SeniorDiceSystem] слот {slot}: {entry.name} сработала");
@@ -70,11 +79,7 @@ public class SeniorDiceSystem : MonoBehaviour
     /// <summary>Кость с этим эффектом сработала (например, реролл промахов в HandScoreController).</summary>
     public void ReportUsed(JokerConfig.JokerEffect effect)
     {
-        for (int slot = 0; slot < SlotCount; slot++)
-        {
-            var entry = Entry(slot);
-            if (entry != null && entry.effect == effect) Used(slot, entry);
-        }
+        foreach (int slot in SlotsWith(effect)) Used(slot, Entry(slot));
     }
 
     private void RestoreDays(int days, int sourceDice)
@@ -110,12 +115,10 @@ public class SeniorDiceSystem : MonoBehaviour
         for (int i = 0; i < e.FaceIndices.Length; i++)
             if (cfg.entries[e.FaceIndices[i]].isBloody) { bloodyCount++; bloodyDie = i; }
         if (bloodyCount != 1) return;
-        for (int slot = 0; slot < SlotCount; slot++)
+        foreach (int slot in SlotsWith(JokerConfig.JokerEffect.Loner))
         {
-            var entry = Entry(slot);
-            if (entry == null || entry.effect != JokerConfig.JokerEffect.Loner) continue;
-            RestoreDays(entry.bonusDays, bloodyDie);
-            Used(slot, entry);
+            RestoreDays(Entry(slot).bonusDays, bloodyDie);
+            Used(slot, Entry(slot));
         }
     }
 
@@ -249,12 +252,10 @@ public class SeniorDiceSystem : MonoBehaviour
     {
         var gsm = GameStateManager.Instance;
         if (gsm == null || luckyChecks == 0 || critsTriggered > 0) return;
-        for (int slot = 0; slot < SlotCount; slot++)
+        foreach (int slot in SlotsWith(JokerConfig.JokerEffect.Compensation))
         {
-            var entry = Entry(slot);
-            if (entry == null || entry.effect != JokerConfig.JokerEffect.Compensation) continue;
-            gsm.critPityBonus += entry.critChanceStep;
-            Used(slot, entry);
+            gsm.critPityBonus += Entry(slot).critChanceStep;
+            Used(slot, Entry(slot));
         }
         ShowPityLabel();
     }
@@ -262,12 +263,8 @@ public class SeniorDiceSystem : MonoBehaviour
     private void ShowPityLabel()
     {
         float pity = GameStateManager.Instance.critPityBonus;
-        for (int slot = 0; slot < SlotCount; slot++)
-        {
-            var entry = Entry(slot);
-            if (entry == null || entry.effect != JokerConfig.JokerEffect.Compensation) continue;
+        foreach (int slot in SlotsWith(JokerConfig.JokerEffect.Compensation))
             EventBus.Publish(new SeniorDieLabelEvent { Slot = slot, Text = pity > 0f ? $"+{Mathf.RoundToInt(pity * 100f)}%" : "" });
-        }
     }
 
     /// <summary>
@@ -283,22 +280,19 @@ public class SeniorDiceSystem : MonoBehaviour
             c.Type == CombinationFoundEvent.CombinationType.StiristUP ||
             c.Type == CombinationFoundEvent.CombinationType.StiristDown ||
             c.Type == CombinationFoundEvent.CombinationType.FiveOfAKind);
-        for (int slot = 0; slot < SlotCount; slot++)
-        {
-            var entry = Entry(slot);
-            if (entry == null) continue;
-            if (entry.effect == JokerConfig.JokerEffect.LuckyCascade && crits >= 2)
+        if (crits >= 2)
+            foreach (int slot in SlotsWith(JokerConfig.JokerEffect.LuckyCascade))
             {
-                bonus += entry.bonusScore;
-                Used(slot, entry);
+                bonus += Entry(slot).bonusScore;
+                Used(slot, Entry(slot));
             }
-            else if (entry.effect == JokerConfig.JokerEffect.FinalTouch && straightOrFive)
+        if (straightOrFive)
+            foreach (int slot in SlotsWith(JokerConfig.JokerEffect.FinalTouch))
             {
-                bonus += entry.bonusScore;
-                RestoreDays(entry.bonusDays, -1);
-                Used(slot, entry);
+                bonus += Entry(slot).bonusScore;
+                RestoreDays(Entry(slot).bonusDays, -1);
+                Used(slot, Entry(slot));
             }
-        }
         return bonus;
     }
 
@@ -306,10 +300,10 @@ public class SeniorDiceSystem : MonoBehaviour
     private void OnDaySpent(DaySpentEvent e)
     {
         if (rebirthUsed) return;
-        for (int slot = 0; slot < SlotCount; slot++)
+        foreach (int slot in SlotsWith(JokerConfig.JokerEffect.Rebirth))
         {
             var entry = Entry(slot);
-            if (entry == null || entry.effect != JokerConfig.JokerEffect.Rebirth || e.DaysRemaining >= entry.daysThreshold) continue;
+            if (e.DaysRemaining >= entry.daysThreshold) continue;
             rebirthUsed = true;
             RestoreDays(entry.bonusDays, -1);
             Used(slot, entry);
