@@ -72,7 +72,7 @@ public class CharacterConfig : ScriptableObject
     };
 
     /// <summary>
-    /// Индекс первой грани с этим номиналом и типом, или -1. Правило то же, что в
+    /// Индекс первой грани с этим номиналом и типом, или -1. По нему же ищет грани
     /// DebugRollForcer: Normal — грань без особых флагов, Lucky — удачная, но не кровавая.
     /// </summary>
     public static int FindFaceIndex(SlotSymbolConfig symbols, FaceType type, int value)
@@ -82,6 +82,9 @@ public class CharacterConfig : ScriptableObject
         {
             var e = symbols.entries[i];
             if (e.diceValue != value) continue;
+            // The first matching entry in config order is returned, so entry order decides between
+            // faces with the same value and flag. Only Lucky excludes bloody faces; the other
+            // special kinds also accept faces that carry extra flags.
             bool match = type switch
             {
                 FaceType.Bloody    => e.isBloody,

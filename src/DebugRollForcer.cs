@@ -77,27 +77,8 @@ public class DebugRollForcer : MonoBehaviour
     // ни кары, ни риска), иначе под видом обычного броска получим редкую грань.
     int FindSymbolIndex(FaceKind kind, int value)
     {
-        var cfg = GameStateManager.Instance?.symbolConfig;
-        // With no manager or config, every forced reel logs a warning and rolls randomly.
-        if (cfg == null) return -1;
-        for (int i = 0; i < cfg.entries.Length; i++)
-        {
-            var e = cfg.entries[i];
-            if (e.diceValue != value) continue;
-            // The first matching entry in config order is returned, so entry order decides between
-            // faces with the same value and flag. Only Lucky excludes bloody faces; the other
-            // special kinds also accept faces that carry extra flags.
-            bool match = kind switch
-            {
-                FaceKind.Bloody    => e.isBloody,
-                FaceKind.Lucky     => e.isLucky && !e.isBloody,
-                FaceKind.Sacrifice => e.isSacrifice,
-                FaceKind.Kara      => e.isKara,
-                FaceKind.Risk      => e.isRisk,
-                _                  => !e.isBloody && !e.isLucky && !e.isSacrifice && !e.isKara && !e.isRisk
-            };
-            if (match) return i;
-        }
-        return -1;
+        // With no manager or config, every forced reel logs a warning and rolls randomly. FaceKind
+        // lists the same kinds as CharacterConfig.FaceType, in the same order.
+        return CharacterConfig.FindFaceIndex(GameStateManager.Instance?.symbolConfig, (CharacterConfig.FaceType)kind, value);
     }
 }
