@@ -58,6 +58,7 @@ public sealed class Host
 
     public void Click(string name)
     {
+        EngineLoop.RunPendingStarts();   // no click reaches an object before the Starts of its frame
         var go = Find(name) ?? throw new ArgumentException($"no active object '{name}'");
         var handlers = go.GetComponentsInChildren<IPointerClickHandler>();
         var own = Array.FindAll(handlers, h => ((Component)h).gameObject == go);

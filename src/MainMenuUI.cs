@@ -76,9 +76,8 @@ public class MainMenuUI : MonoBehaviour
         {
             if (menuButtons != null)
                 menuButtons.SetActive(false);
-            // After the intro the run starts directly with the default character and skips the
-            // selection screen even when one is assigned.
-            introSequence.Play(StartRunImmediately);
+            // После интро — тот же старт, что и без него: экран выбора, если назначен
+            introSequence.Play(BeginRun);
         }
         else
         {

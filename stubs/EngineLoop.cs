@@ -42,12 +42,7 @@ namespace UnityEngine
             mouseDown = mousePressed;
             mousePressed = false;
 
-            foreach (var mb in behaviours.ToArray())
-            {
-                if (mb.destroyed || mb.started || !mb.awoken || !mb.isActiveAndEnabled) continue;
-                mb.started = true;
-                Send(mb, "Start");
-            }
+            RunPendingStarts();
             foreach (var mb in behaviours.ToArray())
                 if (!mb.destroyed && mb.started && mb.isActiveAndEnabled) Send(mb, "Update");
             mouseDown = false;
@@ -69,6 +64,17 @@ namespace UnityEngine
                 var batch = pendingDestroy.ToArray();
                 pendingDestroy.Clear();
                 foreach (var o in batch) DestroyNow(o);
+            }
+        }
+
+        /// <summary>Start of every active behaviour that has not started yet, as before a frame's input and Updates.</summary>
+        public static void RunPendingStarts()
+        {
+            foreach (var mb in behaviours.ToArray())
+            {
+                if (mb.destroyed || mb.started || !mb.awoken || !mb.isActiveAndEnabled) continue;
+                mb.started = true;
+                Send(mb, "Start");
             }
         }
 

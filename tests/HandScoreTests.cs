@@ -62,7 +62,7 @@ public class HandScoreTests : SceneTest
     public void TutorialHolds_PauseTheScoringPhases()
     {
         var rolls = Record<DiceRolledEvent>();
-        Run("click ClassicMode", "wait 4", "tap", "wait 3", "tap");
+        Run("click ClassicMode", "wait 4", "tap", "wait 3", "tap", "click Confirm");
         for (int i = 0; i < 5; i++) State.ClearJoker(i);
         WaitUntil(() => rolls.Count > 0);
         WaitIdle();

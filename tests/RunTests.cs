@@ -5,10 +5,13 @@ using Xunit;
 public class RunTests : SceneTest
 {
     [Fact]
-    public void NewUser_StartsFromMenu_ThroughIntroAndTutorial_WithTheDefaultCharacter()
+    public void NewUser_StartsFromMenu_ThroughIntroSelectScreenAndTutorial_WithTheDefaultCharacter()
     {
         var rolls = Record<DiceRolledEvent>();
         Run("click ClassicMode", "wait 4", "tap", "wait 3", "tap");
+        Assert.True(Scene.CharacterSelect.gameObject.activeSelf);
+        Assert.Empty(rolls);
+        Run("click Confirm");
         Assert.False(Scene.Menu.menuRoot.activeSelf);
         WaitUntil(() => rolls.Count > 0);
 
