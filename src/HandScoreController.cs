@@ -114,8 +114,7 @@ public class HandScoreController : MonoBehaviour
         int total = GameStateManager.Instance != null ? GameStateManager.Instance.totalRounds : 0;
         SetText(roundText, $"{e.RoundNumber}/{total}");
         ResetFields();
-        if (critMachine != null && GameStateManager.Instance != null)
-            SetText(critMachine.daysText, GameStateManager.Instance.DaysRemaining.ToString());
+        ShowManagerDays();
     }
 
     private void OnDaySpent(DaySpentEvent e)
@@ -123,7 +122,18 @@ public class HandScoreController : MonoBehaviour
         if (critMachine != null) SetText(critMachine.daysText, e.DaysRemaining.ToString());
     }
 
-    private void OnDaysDepleted(DaysDepletedEvent e) => runOver = true;
+    // Конец забега: дни могли уйти в минус — поле показывает дни менеджера (0)
+    private void OnDaysDepleted(DaysDepletedEvent e)
+    {
+        runOver = true;
+        ShowManagerDays();
+    }
+
+    private void ShowManagerDays()
+    {
+        if (critMachine != null && GameStateManager.Instance != null)
+            SetText(critMachine.daysText, GameStateManager.Instance.DaysRemaining.ToString());
+    }
 
     private void OnPlayHand(PlayHandEvent e)
     {
@@ -134,6 +144,7 @@ public class HandScoreController : MonoBehaviour
     private IEnumerator ScoreHand(int[] faces)
     {
         scoring = true;
+        rolledThisRound = false;   // бросок играется один раз
         var state = GameStateManager.Instance;
         var cfg = state.symbolConfig;
         EventBus.Publish(new HandAnimationStartedEvent());
@@ -200,6 +211,8 @@ public class HandScoreController : MonoBehaviour
         }
         countingCrits = false;
         ShowMultiplier();
+        // Проигранный риск забрал последние дни — забег окончен, рука на этом обрывается
+        if (runOver) yield break;
         EventBus.Publish(new HandCritsPhaseCompletedEvent());
         yield return new WaitForSeconds(phasePause);
 
@@ -227,6 +240,8 @@ public class HandScoreController : MonoBehaviour
         {
             BaseScore = baseScore, TotalMultiplier = multiplier, FinalScore = final, RoundTotalScore = final, IsFinal = true
         });
+        // Проваленный раунд закончил забег — рука не завершается, кнопки остаются выключены
+        if (runOver) yield break;
         EventBus.Publish(new HandAnimationCompletedEvent());
         scoring = false;
 

@@ -19,6 +19,7 @@ public class SeniorDiceSystem : MonoBehaviour
     private readonly List<CombinationFoundEvent> combos = new List<CombinationFoundEvent>();
     private Coroutine actCoroutine;
     private bool rebirthUsed;
+    private int[] rolledFaces;
     private int luckyChecks;
     private int critsTriggered;
 
@@ -27,7 +28,6 @@ public class SeniorDiceSystem : MonoBehaviour
         EventBus.Subscribe<JokerChangedEvent>(OnJokerChanged);
         EventBus.Subscribe<DiceRolledEvent>(OnDiceRolled);
         EventBus.Subscribe<CombinationFoundEvent>(OnCombinationFound);
-        EventBus.Subscribe<PlayHandEvent>(OnPlayHand);
         EventBus.Subscribe<HandAnimationStartedEvent>(OnHandStarted);
         EventBus.Subscribe<CritResolvedEvent>(OnCritResolved);
         EventBus.Subscribe<CritTriggeredEvent>(OnCritTriggered);
@@ -41,7 +41,6 @@ public class SeniorDiceSystem : MonoBehaviour
         EventBus.Unsubscribe<JokerChangedEvent>(OnJokerChanged);
         EventBus.Unsubscribe<DiceRolledEvent>(OnDiceRolled);
         EventBus.Unsubscribe<CombinationFoundEvent>(OnCombinationFound);
-        EventBus.Unsubscribe<PlayHandEvent>(OnPlayHand);
         EventBus.Unsubscribe<HandAnimationStartedEvent>(OnHandStarted);
         EventBus.Unsubscribe<CritResolvedEvent>(OnCritResolved);
         EventBus.Unsubscribe<CritTriggeredEvent>(OnCritTriggered);
@@ -99,8 +98,11 @@ public class SeniorDiceSystem : MonoBehaviour
             EventBus.Publish(new SeniorDieCooldownChangedEvent { Slot = e.Slot, Ready = true, HandsRemaining = 0 });
     }
 
-    private void OnPlayHand(PlayHandEvent e)
+    // Рука сыграна, когда начался её подсчёт: отклонённое нажатие «Играть руку» — не рука
+    private void OnHandStarted(HandAnimationStartedEvent e)
     {
+        luckyChecks = 0;
+        critsTriggered = 0;
         for (int slot = 0; slot < cooldowns.Length; slot++)
         {
             if (cooldowns[slot] <= 0) continue;
@@ -110,10 +112,10 @@ public class SeniorDiceSystem : MonoBehaviour
 
         // Одиночка: ровно одна кровавая грань в руке
         var cfg = GameStateManager.Instance?.symbolConfig;
-        if (cfg == null || e.FaceIndices == null) return;
+        if (cfg == null || rolledFaces == null) return;
         int bloodyDie = -1, bloodyCount = 0;
-        for (int i = 0; i < e.FaceIndices.Length; i++)
-            if (cfg.entries[e.FaceIndices[i]].isBloody) { bloodyCount++; bloodyDie = i; }
+        for (int i = 0; i < rolledFaces.Length; i++)
+            if (cfg.entries[rolledFaces[i]].isBloody) { bloodyCount++; bloodyDie = i; }
         if (bloodyCount != 1) return;
         foreach (int slot in SlotsWith(JokerConfig.JokerEffect.Loner))
         {
@@ -127,6 +129,7 @@ public class SeniorDiceSystem : MonoBehaviour
     private void OnDiceRolled(DiceRolledEvent e)
     {
         combos.Clear();
+        rolledFaces = e.FaceIndices;   // грани на барабанах — их и сыграет рука
         // Сортировка и замена граней тоже публикуют бросок, но без SpunMask — на них не реагируем
         if (e.SpunMask == null) return;
         if (actCoroutine != null) StopCoroutine(actCoroutine);
@@ -225,12 +228,6 @@ public class SeniorDiceSystem : MonoBehaviour
     }
 
     // ── Пассивные кости ──────────────────────────────────────────────────
-
-    private void OnHandStarted(HandAnimationStartedEvent e)
-    {
-        luckyChecks = 0;
-        critsTriggered = 0;
-    }
 
     private void OnCritResolved(CritResolvedEvent e)
     {

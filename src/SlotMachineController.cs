@@ -117,6 +117,10 @@ public class SlotMachineController : MonoBehaviour
     //  AutoFirstRoll через корутину ждёт reelsBuilt, поэтому безопасно).
     private void OnRoundStarted(RoundStartedEvent e)
     {
+        // Первый бросок раунда крутит все барабаны: выделение прошлого раунда снимаем
+        if (selectors != null)
+            foreach (var s in selectors)
+                s?.Deselect();
         StartCoroutine(AutoFirstRoll());
     }
 

@@ -44,18 +44,62 @@ public class HandScoreTests : SceneTest
     }
 
     [Fact]
-    public void RunEnds_WhenTheDaysRunOut()
+    public void RunEnds_WhenTheDaysRunOut_AndNothingMoreCanBePlayed()
     {
         Scene.Menu.characterConfig.entries[0].startingDays = 10;
         StartPlainRun("Normal 1", "Normal 2", "Normal 3", "Normal 5", "Normal 6");
         var depleted = Record<DaysDepletedEvent>();
-        PlayHand();   // 44 against 57: 13 days lost of 10
-
-        Assert.Single(depleted);
-        Assert.Equal(0, State.DaysRemaining);
+        var started = Record<HandAnimationStartedEvent>();
+        Run("click PlayHand");
+        WaitUntil(() => depleted.Count > 0);   // 44 against 57: 13 days lost of 10
         EngineLoop.Run(5f);
+
+        Assert.Equal(0, State.DaysRemaining);
+        Assert.Equal("0", Text("Hud/Days"));
+        Assert.False(Scene.SlotMachine.playHandButton.interactable);
+        Assert.False(Scene.SlotMachine.rerollButton.interactable);
+        Run("click PlayHand", "wait 5");
+        Assert.Single(started);
         Assert.Equal(1, State.CurrentRound);
-        PlayHand(false);
+    }
+
+    [Fact]
+    public void ARiskLossThatTakesTheLastDays_EndsTheHandThere()
+    {
+        Scene.Menu.characterConfig.entries[0].startingDays = 5;
+        Run("set RiskSystem winChance 0");
+        StartPlainRun("Risk 5", "Normal 1", "Normal 2", "Normal 4", "Normal 6");
+        var scores = Record<ScoreCalculatedEvent>();
+        var rounds = Record<RoundCompletedEvent>();
+        var depleted = Record<DaysDepletedEvent>();
+        Run("click PlayHand");
+        WaitUntil(() => depleted.Count > 0);
+        Run("wait 10", "click Reroll", "wait 10");
+
+        Assert.Empty(scores);
+        Assert.Empty(rounds);
+        Assert.Equal(0, State.DaysRemaining);
+        Assert.Equal("0", Text("Hud/Days"));
+        Assert.False(Scene.SlotMachine.playHandButton.interactable);
+        Assert.False(Scene.SlotMachine.rerollButton.interactable);
+    }
+
+    [Fact]
+    public void PlayHandClickedAgainAfterTheHand_IsIgnored()
+    {
+        StartRunWith(new[] { "ogranka" }, "Normal 6", "Normal 6", "Normal 6", "Normal 6", "Normal 5");
+        PlayHand();
+        var started = Record<HandAnimationStartedEvent>();
+        var passed = Record<RoundPassedEvent>();
+        Run("click PlayHand");
+        WaitUntil(() => State.CurrentRound == 2, 5f);
+        WaitForRoll();
+        EngineLoop.Run(5f);
+
+        Assert.Empty(started);
+        Assert.Empty(passed);
+        Assert.Equal(365 + 9, State.DaysRemaining);
+        Assert.Equal("2", Text("JokerSlot0/CooldownText"));
     }
 
     [Fact]

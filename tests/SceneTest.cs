@@ -105,12 +105,11 @@ public abstract class SceneTest : IDisposable
     protected int[] ReelFaces() => System.Array.ConvertAll(Scene.SlotMachine.reels, r => r.ResultSymbolIndex);
 
     /// <summary>Presses Play Hand and waits until the hand has been scored.</summary>
-    protected void PlayHand(bool scored = true)
+    protected void PlayHand()
     {
         var done = Record<HandAnimationCompletedEvent>();
         Run("click PlayHand");
-        if (scored) WaitUntil(() => done.Count > 0);
-        else { EngineLoop.Run(10f); Assert.Empty(done); }
+        WaitUntil(() => done.Count > 0);
     }
 
     protected string Text(string path) => Host.Find(path).GetComponent<UnityEngine.UI.Text>().text;

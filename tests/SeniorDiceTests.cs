@@ -126,8 +126,8 @@ public class SeniorDiceTests : SceneTest
 
         WaitUntil(() => State.CurrentRound == 2);
         WaitForRoll();
-        PlayHand();   // 44 against 76: no second rebirth
-        Assert.Single(depleted);
+        Run("click PlayHand");   // 44 against 76: no second rebirth
+        WaitUntil(() => depleted.Count > 0);
         Assert.Equal(0, State.DaysRemaining);
     }
 }
