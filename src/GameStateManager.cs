@@ -534,8 +534,8 @@ public class GameStateManager : MonoBehaviour
     public int GetShopPrice(int symbolIndex)
     {
         var config = symbolConfig;
-        // An index past the config prices at 0, not -1.
-        if (config == null || symbolIndex >= config.entries.Length) return 0;
+        // An index outside the config cannot be bought.
+        if (config == null || symbolIndex < 0 || symbolIndex >= config.entries.Length) return -1;
 
         int copies = GetCopyCount(symbolIndex);
         // Copies already owned pick the price: with { 5, 12, 25 } the second copy costs 12. -1
@@ -588,8 +588,8 @@ public class GameStateManager : MonoBehaviour
 
     public int GetPerkPrice(int perkIndex)
     {
-        if (perkConfig == null || perkIndex < 0 || perkIndex >= perkConfig.entries.Length) return 0;
-        // -1 marks an owned perk so each perk is bought only once; an unknown index returns 0.
+        if (perkConfig == null || perkIndex < 0 || perkIndex >= perkConfig.entries.Length) return -1;
+        // -1 marks an unknown index above, and an owned perk so each perk is bought only once.
         if (OwnsPerk(perkIndex)) return -1;
         return perkConfig.entries[perkIndex].price;
     }
@@ -597,7 +597,7 @@ public class GameStateManager : MonoBehaviour
     public bool PurchasePerk(int perkIndex, PerkConfig.ComboPackage package)
     {
         int price = GetPerkPrice(perkIndex);
-        // A price of 0 passes, so an out-of-range perk index is added free of charge.
+        // A price of 0 passes; -1 (owned or unknown perk) is refused.
         if (price < 0) return false;
         if (price > DaysRemaining) return false;
 

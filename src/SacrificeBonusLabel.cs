@@ -39,21 +39,22 @@ public class SacrificeBonusLabel : MonoBehaviour
     private void OnEnable()
     {
         EventBus.Subscribe<DiceRolledEvent>(OnDiceRolled);
-        EventBus.Subscribe<RerollAttemptedEvent>(OnRerollAttempted);
+        EventBus.Subscribe<RerollExecutedEvent>(OnRerollExecuted);
         Refresh();
     }
 
     private void OnDisable()
     {
         EventBus.Unsubscribe<DiceRolledEvent>(OnDiceRolled);
-        EventBus.Unsubscribe<RerollAttemptedEvent>(OnRerollAttempted);
+        EventBus.Unsubscribe<RerollExecutedEvent>(OnRerollExecuted);
     }
 
     private void OnDiceRolled(DiceRolledEvent e) => Refresh();
 
-    private void OnRerollAttempted(RerollAttemptedEvent e)
+    private void OnRerollExecuted(RerollExecutedEvent e)
     {
-        // Очищаем лейбл сразу при реролле — не ждём DiceRolledEvent
+        // Очищаем лейбл сразу при выполненном реролле — не ждём DiceRolledEvent;
+        // отказанный (не хватило дней) реролл бонус не трогает
         // Во время полёта не даём перезаписать текст
         if (isFlying) return;
         if (label == null) return;

@@ -44,12 +44,18 @@ public class RulesTests : SceneTest
     }
 
     [Fact]
-    public void DicePool_HoldsAtMostThreeCopiesOfAFace()
+    public void DicePool_HoldsAtMostThreeCopiesOfAFace_AndNothingOutsideTheConfigsIsSold()
     {
         int face = Face(Lucky, 2);
         for (int i = 0; i < 3; i++) Assert.True(State.AddToDicePool(face));
         Assert.False(State.AddToDicePool(face));
         Assert.Equal(3, State.GetCopyCount(face));
+
+        StartPlainRun();
+        Run("call GameStateManager PurchaseDice 99", "call GameStateManager PurchaseDice -1", "call GameStateManager PurchasePerk 99 Special");
+        Assert.Equal(3, Output.ToString().Split('\n').Count(l => l.StartsWith("= False")));
+        Assert.Equal(365, State.DaysRemaining);
+        Assert.Empty(State.ownedPerks);
     }
 
     Combo[] CombosOf(params (CharacterConfig.FaceType type, int value)[] faces)
