@@ -212,7 +212,7 @@ public sealed class GameScene
         return s;
     }
 
-    static Sprite Placeholder(string name) => new Sprite { name = name };
+    public static Sprite Placeholder(string name) => new Sprite { name = name };
 
     /// <summary>A UI object (RectTransform) under parent; components are added after it is parented, as the scene has them.</summary>
     static GameObject Node(string name, Transform parent, params Type[] components)

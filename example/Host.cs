@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -47,9 +48,9 @@ public sealed class Host
                 default: output.WriteLine(Help); break;
             }
         }
-        catch (Exception ex) when (ex is ArgumentException || ex is FormatException || ex is InvalidOperationException)
+        catch (Exception ex)   // a mistaken line, or a called method or path that throws: the session goes on
         {
-            output.WriteLine("! " + ex.Message);
+            output.WriteLine("! " + (ex is TargetInvocationException { InnerException: not null } ? ex.InnerException.Message : ex.Message));
         }
         return true;
     }
@@ -92,8 +93,11 @@ public sealed class Host
     public object Call(string componentName, string methodName, string[] args)
     {
         var component = FindComponent(componentName);
-        var method = Array.Find(component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic),
-            m => m.Name == methodName && m.GetParameters().Length == args.Length && (m.IsPublic || m.GetCustomAttribute<ContextMenu>() != null))
+        // Of several overloads, a number goes to a number parameter rather than a string one
+        var method = component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+            .Where(m => m.Name == methodName && m.GetParameters().Length == args.Length && (m.IsPublic || m.GetCustomAttribute<ContextMenu>() != null))
+            .OrderBy(m => m.GetParameters().Count(p => p.ParameterType == typeof(string) && double.TryParse(args[p.Position], NumberStyles.Float, CultureInfo.InvariantCulture, out _)))
+            .FirstOrDefault()
             ?? throw new ArgumentException($"{componentName} has no public method {methodName} with {args.Length} arguments");
         var parameters = method.GetParameters();
         var values = new object[args.Length];
@@ -139,8 +143,14 @@ public sealed class Host
 
     static object Convert(string text, Type type)
     {
-        if (type.IsEnum) return Enum.Parse(type, text, true);
+        if (type.IsEnum)
+        {
+            object value = Enum.Parse(type, text, true);
+            return Enum.IsDefined(type, value) ? value : throw new ArgumentException($"'{text}' is no {type.Name}");
+        }
         if (type == typeof(string)) return text;
+        if (type == typeof(Sprite)) return GameScene.Placeholder(text);
+        if (type == typeof(int[])) return Array.ConvertAll(text.Split(','), n => int.Parse(n, CultureInfo.InvariantCulture));
         return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
