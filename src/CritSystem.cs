@@ -27,6 +27,12 @@ public class CritSystem : MonoBehaviour
     /// </summary>
     private bool anyCritTriggered;
 
+    /// <summary>
+    /// Кость, замыкающая смешанную пару: проверки идут по порядку костей, так что её проверка
+    /// последняя и гарантия ждёт её.
+    /// </summary>
+    private int lastMixedPairDice;
+
     private List<CritCheckEvent> pendingCrits = new List<CritCheckEvent>();
 
     private void OnEnable()
@@ -69,7 +75,10 @@ public class CritSystem : MonoBehaviour
             bonusChance += e.CritBonus;
 
         if (e.Type == CombinationFoundEvent.CombinationType.LuckyPairMixed)
+        {
             guaranteeOneCrit = true;
+            lastMixedPairDice = e.DiceIndices[e.DiceIndices.Length - 1];
+        }
     }
 
     private void OnBloodyLuckyCritCheck(BloodyLuckyCritCheckEvent e)
@@ -112,9 +121,6 @@ public class CritSystem : MonoBehaviour
         float roll       = Random.value;
         bool  triggered  = roll < baseChance;
 
-        // Added before the guarantee test, so IsLastPendingCrit compares against this check itself
-        // and is always true here. The guarantee therefore fires on the first failed check after
-        // no success.
         pendingCrits.Add(e);
 
         Debug.Log($"[CritSystem] Кость {e.DiceIndex} | Шанс: {baseChance * 100f:F0}% | Бросок: {roll * 100f:F0} | {(triggered ? "✅ СРАБОТАЛ" : "❌ не сработал")}");
@@ -127,7 +133,7 @@ public class CritSystem : MonoBehaviour
 
         bool finalCritTriggered = triggered;
 
-        // Гарантия из пары: если до этого ни одна проверка не критнула,
+        // Гарантия из пары: если к последней проверке ни одна не критнула,
         // крит засчитывается. CritTriggeredEvent публикуется не больше
         // одного раза на проверку.
         if (triggered)
@@ -168,11 +174,11 @@ public class CritSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// Проверяет, является ли событие последним в списке поступивших проверок.
+    /// Проверяет, является ли событие последней проверкой броска — проверкой кости, замыкающей
+    /// смешанную пару.
     /// </summary>
     private bool IsLastPendingCrit(CritCheckEvent e)
     {
-        // Compares by DiceIndex only, so two checks for the same die are seen as the same event.
-        return e.DiceIndex == pendingCrits[pendingCrits.Count - 1].DiceIndex;
+        return e.DiceIndex == lastMixedPairDice;
     }
 }

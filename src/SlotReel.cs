@@ -321,11 +321,15 @@ public class SlotReel : MonoBehaviour
         while (dist < minDist) dist += tape.Count * cellHeight;
 
         float traveled = 0f;
+        // Кривая скорости от 1 до 0 покрывает в среднем половину maxSpeed, поэтому путь dist
+        // проходится за 2·dist / maxSpeed секунд.
+        float duration = 2f * dist / maxSpeed;
+        float elapsed = 0f;
         while (traveled < dist)
         {
             float remaining = dist - traveled;
-            float t = traveled / dist;
-            // Speed follows the curve over the share of the distance covered; the 0.1 px floor
+            float t = elapsed / duration;
+            // Speed follows the curve over the share of the slowdown's time; the 0.1 px floor
             // keeps the reel moving when the curve reaches 0, and the cap on remaining stops it
             // from passing the target.
             float delta = Mathf.Min(
@@ -333,6 +337,7 @@ public class SlotReel : MonoBehaviour
                 remaining);
             MovePool(delta);
             traveled += delta;
+            elapsed += Time.deltaTime;
             yield return null;
         }
 
@@ -404,11 +409,11 @@ public class SlotReel : MonoBehaviour
     {
         // viewportH — высота viewport-маски = visibleCells * cellHeight
         // Ячейки движутся вниз; ячейка рециклится, когда
-        //   pos.y - cellHeight <= -(viewportH * 2)   (низ ячейки опустился ниже порога)
+        //   pos.y - cellHeight <= -(viewportH + cellHeight)   (низ ячейки опустился ниже порога)
         float viewportH  = visibleCells * cellHeight;
-        // With a 360 px window a cell is moved once its bottom edge reaches -720, well below the
-        // mask, so the jump is never seen.
-        float removeBelow = -(viewportH + viewportH); // порог на два viewport'а ниже верха
+        // With a 360 px window a cell is moved once its bottom edge reaches -480, that is once it
+        // has left the mask entirely, so the jump is never seen and the pool still covers the top.
+        float removeBelow = -(viewportH + cellHeight); // порог на одну ячейку ниже окна
 
         for (int i = 0; i < poolSize; i++)
         {

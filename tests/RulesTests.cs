@@ -89,6 +89,13 @@ public class RulesTests : SceneTest
         var crits = Record<CritTriggeredEvent>();
         Scene.Scorer.combinationSystem.TriggerCritCheck();
         Assert.Single(crits);
+
+        // Only as the last resort: a first miss is not forced when a later die crits by itself
+        State.symbolConfig.entries[Face(Lucky, 5)].critChance = 1f;
+        CombosOf((Lucky, 2), (Lucky, 5), (Normal, 1), (Normal, 1), (Normal, 6));
+        crits.Clear();
+        Scene.Scorer.combinationSystem.TriggerCritCheck();
+        Assert.Equal(1, Assert.Single(crits).DiceIndex);
     }
 
     [Fact]
