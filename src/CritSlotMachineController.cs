@@ -112,6 +112,8 @@ public class CritSlotMachineController : MonoBehaviour
         EventBus.Unsubscribe<CritResolvedEvent>(OnCritResolved);
         EventBus.Unsubscribe<RiskResolvedEvent>(OnRiskResolved);
         EventBus.Unsubscribe<HandAnimationCompletedEvent>(OnHandAnimationCompleted);
+        // Вращения остановились вместе с объектом и уже не уменьшат счётчик
+        activeSpinCount = 0;
     }
 
     // ── Скрытие после анимации руки ──────────────────────────────────────────
@@ -185,6 +187,9 @@ public class CritSlotMachineController : MonoBehaviour
             yield break;
         }
 
+        // The reroll counts as one spin of its own, so the spins inside it publish no second start
+        // and the completed event follows even when no reel could be re-spun.
+        activeSpinCount++;
         EventBus.Publish(new CritSpinStartedEvent());
 
         foreach (var (reel, diceIndex) in missedReels)
@@ -210,6 +215,13 @@ public class CritSlotMachineController : MonoBehaviour
                 // delay and a further 0.3 s before the next one starts.
                 yield return new WaitForSeconds(spinDuration + stopDelay + 0.3f);
             }
+        }
+
+        activeSpinCount--;
+        if (activeSpinCount <= 0)
+        {
+            activeSpinCount = 0;
+            EventBus.Publish(new CritSpinCompletedEvent());
         }
     }
 
@@ -423,9 +435,10 @@ public class CritSlotMachineController : MonoBehaviour
 
     IEnumerator SpinAndStop(CritSlotReel reel, bool critResult, bool isBloodyLucky = false, bool isReroll = false, bool skipFly = false)
     {
-        // activeSpinCount tracks every running SpinAndStop. CritSpinStartedEvent goes out only
-        // when the first of several overlapping spins begins, and CritSpinCompletedEvent only when
-        // the last one ends. HideAllReelsDelayed waits for this count to reach zero.
+        // activeSpinCount tracks every running SpinAndStop and reroll of misses. CritSpinStartedEvent
+        // goes out only when the first of several overlapping spins begins, and
+        // CritSpinCompletedEvent only when the last one ends. HideAllReelsDelayed waits for this
+        // count to reach zero.
         activeSpinCount++;
         if (activeSpinCount == 1)
             EventBus.Publish(new CritSpinStartedEvent());

@@ -303,17 +303,22 @@ public class CritSlotReel : MonoBehaviour
             dist += oneFullCycle;
 
         float traveled = 0f;
+        // Кривая скорости от 1 до 0 покрывает в среднем половину maxSpeed, поэтому путь dist
+        // проходится за 2·dist / maxSpeed секунд.
+        float duration = 2f * dist / maxSpeed;
+        float elapsed = 0f;
 
         while (traveled < dist)
         {
             float remaining = dist - traveled;
-            float t = traveled / dist;
+            float t = elapsed / duration;
             float step = maxSpeed * decelerationCurve.Evaluate(t) * Time.deltaTime;
             // The 0.1 px floor keeps the loop finishing once the curve reaches 0. Clamping to
             // remaining stops it from overshooting dist.
             step = Mathf.Min(Mathf.Max(step, 0.1f), remaining);
             MovePool(step);
             traveled += step;
+            elapsed += Time.deltaTime;
             yield return null;
         }
 
@@ -321,7 +326,7 @@ public class CritSlotReel : MonoBehaviour
         // exactly onto centre.
         SnapCenterCell(targetIdx, centerY);
 
-        yield return StartCoroutine(BounceRoutine());
+        yield return BounceRoutine();
         State = ReelState.Idle;
     }
 

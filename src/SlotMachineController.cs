@@ -353,7 +353,7 @@ public class SlotMachineController : MonoBehaviour
         var state = GameStateManager.Instance;
         var cfg = state?.symbolConfig;
         // Exits before any reel starts, so no face or streak changes when there is no config.
-        if (cfg == null) { IsSpinning = false; yield break; }
+        if (cfg == null) { IsSpinning = false; SetButtonInteractable(true); yield break; }
 
         int n = reels.Length;
 

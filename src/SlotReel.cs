@@ -346,7 +346,7 @@ public class SlotReel : MonoBehaviour
         SnapCenterCell(targetIdx, centerY);
         // State stays Decelerating or Bouncing until the bounce finishes, so StopSpin in that time
         // restarts the slowdown.
-        yield return StartCoroutine(BounceRoutine());
+        yield return BounceRoutine();
         State = ReelState.Idle;
     }
 
