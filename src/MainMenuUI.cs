@@ -112,10 +112,12 @@ public class MainMenuUI : MonoBehaviour
     {
         CharacterConfig.CharacterEntry character = FindDefaultCharacter();
         // Null only when the config is missing or has no entries; then nothing is published and
-        // the menu stays up.
+        // the menu stays up (Classic Mode without an intro has already hidden it, so it is shown).
         if (character == null)
         {
             Debug.LogError("[MainMenu] CharacterConfig не назначен — стартовать некем");
+            if (menuRoot != null)
+                menuRoot.SetActive(true);
             return;
         }
         StartRun(character);

@@ -75,7 +75,8 @@ public class PupilIdleBehaviour : MonoBehaviour
         }
     }
 
-    void Start()
+    // Выключение объекта останавливает корутину, поэтому блуждание запускается при каждом включении
+    void OnEnable()
     {
         StartCoroutine(WanderRoutine());
     }

@@ -202,6 +202,17 @@ public class TutorialController : MonoBehaviour
         HoldPenaltyPhase = false;
         if (running)
         {
+            // The run is over with its coroutine: a new confirmation may start it again, and the
+            // step events it was waiting on are let go.
+            running = false;
+            EventBus.Unsubscribe<DiceRolledEvent>(OnFirstRollDone);
+            EventBus.Unsubscribe<PlayHandEvent>(OnPlayHand);
+            EventBus.Unsubscribe<HandBasePhaseCompletedEvent>(OnBaseDone);
+            EventBus.Unsubscribe<HandCritsPhaseCompletedEvent>(OnCritsDone);
+            EventBus.Unsubscribe<HandFinalScoreShownEvent>(OnFinalShown);
+            EventBus.Unsubscribe<HandLimitDeductedEvent>(OnLimitDeducted);
+            EventBus.Unsubscribe<HandAnimationCompletedEvent>(OnHandDone);
+            EventBus.Unsubscribe<DiceRolledEvent>(OnRerollRollsDone);
             ClearReelTints();
             Debug.LogWarning("[Tutorial] объект выключен ПОСРЕДИ обучения — корутина остановлена, оставшиеся шаги не покажутся. TutorialController должен жить на объекте, который не гаснет (в т.ч. во время магазина).");
         }
@@ -548,8 +559,8 @@ public class TutorialController : MonoBehaviour
         yield return new WaitForSeconds(finishShowTime);
         SetText("");
 
-        // running and Active are cleared only here. Until then the Hold flags and
-        // TryGetTutorialFace stay tied to this instance.
+        // running and Active are cleared here, or in OnDisable when the object goes out mid-run.
+        // Until then the Hold flags and TryGetTutorialFace stay tied to this instance.
         running = false;
         Active = null;
     }

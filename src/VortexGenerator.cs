@@ -133,14 +133,16 @@ public class VortexGenerator : MonoBehaviour
     void Generate()
     {
         // Old elements are destroyed and the list is cleared but not replaced, because
-        // VortexRotator holds this same list instance.
-        foreach (var s in Symbols)
+        // VortexRotator holds this same list instance. They are looked up among the children:
+        // the list is not serialized, so it is empty for elements built in edit mode.
+        foreach (var s in GetComponentsInChildren<VortexSymbol>(true))
         {
             if (s != null)
             {
                 // Destroy is deferred to the end of the frame, so old and new elements coexist for
-                // one frame.
-                Destroy(s.gameObject);
+                // one frame. In edit mode Destroy is not allowed, only DestroyImmediate.
+                if (Application.isPlaying) Destroy(s.gameObject);
+                else DestroyImmediate(s.gameObject);
             }
         }
         Symbols.Clear();

@@ -98,7 +98,7 @@ namespace UnityEngine
             if (!(obj is null) && !obj.destroyed && !pendingDestroy.Contains(obj)) pendingDestroy.Add(obj);
         }
 
-        static void DestroyNow(Object obj)
+        internal static void DestroyNow(Object obj)
         {
             if (obj is null || obj.destroyed) return;
             if (obj is GameObject go)

@@ -30,6 +30,7 @@ namespace UnityEngine
 
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void Destroy(Object obj) => EngineLoop.ScheduleDestroy(obj);
+        public static void DestroyImmediate(Object obj) => EngineLoop.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) { }
         public static T FindFirstObjectByType<T>() where T : Object => EngineLoop.FindFirst<T>();
     }

@@ -35,6 +35,22 @@ public class RunTests : SceneTest
     }
 
     [Fact]
+    public void TheLorePupil_WandersAgain_WhenItsPanelIsShownAgain()
+    {
+        var pupil = Scene.Intro.pupilTracker.GetComponent<PupilIdleBehaviour>();
+        pupil.jitterEnabled = false;
+        var lore = Scene.Intro.lorePanel;
+        lore.SetActive(true);
+        EngineLoop.Frame();
+        lore.SetActive(false);
+        lore.SetActive(true);
+        EngineLoop.Run(0.5f);
+        var before = ((RectTransform)pupil.transform).anchoredPosition;
+        EngineLoop.Run(10f);
+        Assert.NotEqual(before, ((RectTransform)pupil.transform).anchoredPosition);
+    }
+
+    [Fact]
     public void SpecialFaces_ComeUpOnTheReels_WithinAFewRolls()
     {
         Random.InitState(7);
