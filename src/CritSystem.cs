@@ -28,10 +28,9 @@ public class CritSystem : MonoBehaviour
     private bool anyCritTriggered;
 
     /// <summary>
-    /// Кость, замыкающая смешанную пару: проверки идут по порядку костей, так что её проверка
-    /// последняя и гарантия ждёт её.
+    /// Сколько костей в смешанной паре: проверки идут по каждой из них, и гарантия ждёт последнюю.
     /// </summary>
-    private int lastMixedPairDice;
+    private int mixedPairSize;
 
     private List<CritCheckEvent> pendingCrits = new List<CritCheckEvent>();
 
@@ -77,7 +76,7 @@ public class CritSystem : MonoBehaviour
         if (e.Type == CombinationFoundEvent.CombinationType.LuckyPairMixed)
         {
             guaranteeOneCrit = true;
-            lastMixedPairDice = e.DiceIndices[e.DiceIndices.Length - 1];
+            mixedPairSize = e.DiceIndices.Length;
         }
     }
 
@@ -174,11 +173,11 @@ public class CritSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// Проверяет, является ли событие последней проверкой броска — проверкой кости, замыкающей
-    /// смешанную пару.
+    /// Проверяет, является ли событие последней проверкой броска: поступило столько проверок,
+    /// сколько костей в смешанной паре.
     /// </summary>
     private bool IsLastPendingCrit(CritCheckEvent e)
     {
-        return e.DiceIndex == lastMixedPairDice;
+        return pendingCrits.Count == mixedPairSize;
     }
 }
