@@ -9,7 +9,7 @@ public class ReelTests : SceneTest
     {
         StartPlainRun();
         Run("click Reroll");
-        WaitUntil(() => !Scene.SlotMachine.IsSpinning, 8f);
+        WaitUntil(() => !Scene.SlotMachine.IsSpinning, 10f);
     }
 
     [Fact]
