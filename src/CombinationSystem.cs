@@ -270,7 +270,7 @@ public class CombinationSystem : MonoBehaviour
         foreach (var kvp in countDict)
         {
             int count = kvp.Value.Count;
-            int[] DiceIndices = kvp.Value.ToArray();
+            int[] diceIndices = kvp.Value.ToArray();
 
             if (count >= 5)
             {
@@ -280,7 +280,7 @@ public class CombinationSystem : MonoBehaviour
                 EventBus.Publish(new CombinationFoundEvent
                 {
                     Type = CombinationFoundEvent.CombinationType.LuckyFiveSame,
-                    DiceIndices = DiceIndices,
+                    DiceIndices = diceIndices,
                     ScoreMultiplier = 0,
                     CritBonus = 0.20f,
                     BonusBaseScore = 00
@@ -296,7 +296,7 @@ public class CombinationSystem : MonoBehaviour
                 EventBus.Publish(new CombinationFoundEvent
                 {
                     Type = CombinationFoundEvent.CombinationType.LuckyQuadSame,
-                    DiceIndices = DiceIndices,
+                    DiceIndices = diceIndices,
                     ScoreMultiplier = 0,
                     CritBonus = 0.15f,
                     BonusBaseScore = 00
@@ -312,7 +312,7 @@ public class CombinationSystem : MonoBehaviour
                 EventBus.Publish(new CombinationFoundEvent
                 {
                     Type = CombinationFoundEvent.CombinationType.LuckyTripleSame,
-                    DiceIndices = DiceIndices,
+                    DiceIndices = diceIndices,
                     ScoreMultiplier = 0,
                     CritBonus = 0.10f,
                     BonusBaseScore = 00
@@ -328,7 +328,7 @@ public class CombinationSystem : MonoBehaviour
                 EventBus.Publish(new CombinationFoundEvent
                 {
                     Type = CombinationFoundEvent.CombinationType.LuckyPairSame,
-                    DiceIndices = DiceIndices,
+                    DiceIndices = diceIndices,
                     ScoreMultiplier = 0,
                     CritBonus = 0.05f,
                     BonusBaseScore = 00

@@ -161,7 +161,7 @@ public class CritSlotMachineController : MonoBehaviour
 
     // ── Реролл промаха ───────────────────────────────────────────────────────
 
-    public IEnumerator RerollMissedCreels()
+    public IEnumerator RerollMissedCritReels()
     {
         var missedReels = new List<(CritSlotReel reel, int diceIndex)>();
 
@@ -210,7 +210,7 @@ public class CritSlotMachineController : MonoBehaviour
                 // Крит на обычном (не BloodyLucky) барабане — сообщаем о нём.
                 if (!isBloodyLucky && newCritResult)
                     EventBus.Publish(new CritTriggeredEvent { DiceIndex = diceIndex, SymbolIndex = lastFaceIndices[diceIndex], CritMultiplier = mult, FinalChance = winChance });
-                Debug.Log($"[RerollMissedCreels] diceIndex={diceIndex} isBloodyLucky={isBloodyLucky} newResult={newCritResult} daysToRestore={entry.daysToRestore}");
+                Debug.Log($"[RerollMissedCritReels] diceIndex={diceIndex} isBloodyLucky={isBloodyLucky} newResult={newCritResult} daysToRestore={entry.daysToRestore}");
                 // Reels are re-spun one after another. Each waits for the full spin, the stop
                 // delay and a further 0.3 s before the next one starts.
                 yield return new WaitForSeconds(spinDuration + stopDelay + 0.3f);

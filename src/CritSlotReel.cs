@@ -454,25 +454,24 @@ public class CritSlotReel : MonoBehaviour
 
         // Подходящего символа нет — берём самую верхнюю ячейку над центром
         // и досчитываем символы до цели
-        float minY = float.MinValue;
-        int minYIdx = 0;
+        float topY = float.MinValue;
+        int topSymbolIdx = 0;
         for (int i = 0; i < poolSize; i++)
         {
             float y = pool[i].rt.anchoredPosition.y;
-            // Despite its name, minY holds the highest top edge above centre.
-            if (y > centerY && y > minY)
+            if (y > centerY && y > topY)
             {
-                minY = y;
-                minYIdx = pool[i].symbolIdx;
+                topY = y;
+                topSymbolIdx = pool[i].symbolIdx;
             }
         }
 
         // Example: 2 symbols, top cell shows 1, target 0 gives (0-1+2)%2 = 1 cell past the top
         // one. A result of 0 becomes a full cycle, because the top cell itself is already there.
-        int symbolsToSkip = (targetIdx - minYIdx + symbols.Length) % symbols.Length;
+        int symbolsToSkip = (targetIdx - topSymbolIdx + symbols.Length) % symbols.Length;
         if (symbolsToSkip == 0) symbolsToSkip = symbols.Length;
 
-        return minY - centerY + symbolsToSkip * cellHeight;
+        return topY - centerY + symbolsToSkip * cellHeight;
     }
     /// <summary>
     /// Сдвигает весь пул так чтобы найденная ячейка с targetIdx

@@ -204,7 +204,7 @@ public class HandScoreController : MonoBehaviour
             bool respun = false;
             System.Action<CritSpinStartedEvent> onSpin = _ => respun = true;
             EventBus.Subscribe(onSpin);
-            yield return critMachine.RerollMissedCreels();
+            yield return critMachine.RerollMissedCritReels();
             EventBus.Unsubscribe(onSpin);
             yield return WaitForCritReels();
             if (respun && seniorDice != null) seniorDice.ReportUsed(JokerConfig.JokerEffect.RerollMissedCrits);

@@ -145,16 +145,16 @@ public class JokerSlotUI : MonoBehaviour, IPointerClickHandler
 
         // slotIndex must be within jokerSlots, and any non-negative value must be a valid index
         // into entries.
-        int jokerId = gm.jokerSlots[slotIndex];
+        int jokerIndex = gm.jokerSlots[slotIndex];
         // A negative value means an empty slot, drawn with no sprite and tinted with emptyColor.
-        if (jokerId < 0)
+        if (jokerIndex < 0)
         {
             iconImage.sprite = null;
             iconImage.color = emptyColor;
             return;
         }
 
-        iconImage.sprite = gm.jokerConfig.entries[jokerId].sprite;
+        iconImage.sprite = gm.jokerConfig.entries[jokerIndex].sprite;
         iconImage.color = filledColor;
     }
 

@@ -53,7 +53,7 @@ public class SlotMachineController : MonoBehaviour
     /// <summary>
     /// Set only by the crit spin events. Every action is refused while it is true.
     /// </summary>
-    private bool IsCritSpinning; // Идёт крит-анимация
+    private bool isCritSpinning; // Идёт крит-анимация
 
     // =====================================================================
 
@@ -163,7 +163,7 @@ public class SlotMachineController : MonoBehaviour
     {
         isHandAnimating = false;
         // Разблокируем кнопки, только если барабаны не крутятся
-        if (!IsSpinning && !IsCritSpinning) SetButtonInteractable(true);
+        if (!IsSpinning && !isCritSpinning) SetButtonInteractable(true);
     }
 
     // =====================================================================
@@ -182,7 +182,7 @@ public class SlotMachineController : MonoBehaviour
     {
         // This only publishes the attempt. The reels start spinning only when GameStateManager
         // answers with RerollExecutedEvent.
-        if (IsSpinning || IsCritSpinning || isHandAnimating) return;
+        if (IsSpinning || isCritSpinning || isHandAnimating) return;
         var state = GameStateManager.Instance;
         if (state == null) return;
         EventBus.Publish(new RerollAttemptedEvent
@@ -194,7 +194,7 @@ public class SlotMachineController : MonoBehaviour
 
     public void OnPlayHandPressed()
     {
-        if (IsSpinning || IsCritSpinning || isHandAnimating) return;
+        if (IsSpinning || isCritSpinning || isHandAnimating) return;
         // Faces are sent in reel order, left to right, one per reel.
         int[] indices = new int[reels.Length];
         for (int i = 0; i < reels.Length; i++)
@@ -340,7 +340,7 @@ public class SlotMachineController : MonoBehaviour
     // =====================================================================
     public void SortReelsAscending()
     {
-        if (IsSpinning || IsCritSpinning || isHandAnimating) return;
+        if (IsSpinning || isCritSpinning || isHandAnimating) return;
         if (machineCoroutine != null) StopCoroutine(machineCoroutine);
         machineCoroutine = StartCoroutine(SortSequence());
     }
@@ -447,7 +447,7 @@ public class SlotMachineController : MonoBehaviour
     {
         // Any reel index out of range rejects the whole call and nothing spins. Symbol indices are
         // not checked here.
-        if (IsSpinning || IsCritSpinning || isHandAnimating) return;
+        if (IsSpinning || isCritSpinning || isHandAnimating) return;
         if (reelIndices == null || newSymbolIndices == null) return;
         if (reelIndices.Length == 0 || reelIndices.Length != newSymbolIndices.Length) return;
         foreach (int idx in reelIndices)
@@ -607,13 +607,13 @@ public class SlotMachineController : MonoBehaviour
     // =====================================================================
     private void OnCritSpinStarted(CritSpinStartedEvent e)
     {
-        IsCritSpinning = true;
+        isCritSpinning = true;
         SetButtonInteractable(false);
     }
 
     private void OnCritSpinCompleted(CritSpinCompletedEvent e)
     {
-        IsCritSpinning = false;
+        isCritSpinning = false;
         // Разблокируем кнопки, только если барабаны не крутятся по кнопке
         if (!IsSpinning && !isHandAnimating) SetButtonInteractable(true);
     }

@@ -8,7 +8,7 @@ using UnityEngine;
 ///   accumulatedRotation — суммарный поворот, который накопился за циклы
 ///   normalizedDepth     — позиция [0..1] для определения дна и фетчинга ответа
 ///
-/// VortexView каждый кадр вычисляет текущий угол:
+/// VortexRotator каждый кадр вычисляет текущий угол:
 ///   currentAngle = baseAngle + accumulatedRotation
 /// и позиционирует RectTransform на эллипсе кольца.
 /// </summary>
