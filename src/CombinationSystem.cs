@@ -274,8 +274,7 @@ public class CombinationSystem : MonoBehaviour
 
             if (count >= 5)
             {
-                float CritBonus = 0.20f ;
-                bonusCritChance += CritBonus;
+                bonusCritChance += 0.20f;
                 
                 EventBus.Publish(new CombinationFoundEvent
                 {
@@ -283,15 +282,14 @@ public class CombinationSystem : MonoBehaviour
                     DiceIndices = diceIndices,
                     ScoreMultiplier = 0,
                     CritBonus = 0.20f,
-                    BonusBaseScore = 00
+                    BonusBaseScore = 0
                 });
                 luckyGroupFound = true;
 
             }
             else if (count >= 4)
             {
-                float CritBonus = 0.15f ;
-                bonusCritChance += CritBonus ;
+                bonusCritChance += 0.15f;
 
                 EventBus.Publish(new CombinationFoundEvent
                 {
@@ -299,15 +297,14 @@ public class CombinationSystem : MonoBehaviour
                     DiceIndices = diceIndices,
                     ScoreMultiplier = 0,
                     CritBonus = 0.15f,
-                    BonusBaseScore = 00
+                    BonusBaseScore = 0
                 });
                 luckyGroupFound = true;
 
             }
             else if (count >= 3)
             {
-                float CritBonus = 0.1f ;
-                bonusCritChance += CritBonus ;
+                bonusCritChance += 0.1f;
 
                 EventBus.Publish(new CombinationFoundEvent
                 {
@@ -315,15 +312,14 @@ public class CombinationSystem : MonoBehaviour
                     DiceIndices = diceIndices,
                     ScoreMultiplier = 0,
                     CritBonus = 0.10f,
-                    BonusBaseScore = 00
+                    BonusBaseScore = 0
                 });
                 luckyGroupFound = true;
 
             }
             else if (count >= 2)
             {
-                float CritBonus = 0.05f;
-                bonusCritChance += CritBonus;
+                bonusCritChance += 0.05f;
 
                 EventBus.Publish(new CombinationFoundEvent
                 {
@@ -331,7 +327,7 @@ public class CombinationSystem : MonoBehaviour
                     DiceIndices = diceIndices,
                     ScoreMultiplier = 0,
                     CritBonus = 0.05f,
-                    BonusBaseScore = 00
+                    BonusBaseScore = 0
                 });
                 luckyGroupFound = true;
             }
@@ -354,7 +350,7 @@ public class CombinationSystem : MonoBehaviour
         {
             Type = type,
             DiceIndices = allIndices,
-            ScoreMultiplier = 00,
+            ScoreMultiplier = 0,
             CritBonus = 0f
         });
     }

@@ -357,7 +357,7 @@ public class CritSlotReel : MonoBehaviour
             float offset = Mathf.Lerp(bouncePixels, 0f, Mathf.Clamp01(t / half));
             // Moves back up by the same total, then the snap below removes any leftover float
             // error.
-            MovePoolRaw(-(prev - offset));
+            MovePoolRaw(offset - prev);
             prev = offset;
             yield return null;
         }

@@ -465,11 +465,10 @@ public class GameStateManager : MonoBehaviour
     public void InitPlayerPool()
     {
         playerPool.Clear();
-        var config = symbolConfig;
-        if (config == null) return;
-        for (int i = 0; i < config.entries.Length; i++)
+        if (symbolConfig == null) return;
+        for (int i = 0; i < symbolConfig.entries.Length; i++)
         {
-            var entry = config.entries[i];
+            var entry = symbolConfig.entries[i];
             // Special faces never enter the starting pool; each remaining face starts as copy 1
             // with its config weight.
             if (entry.isLucky || entry.isBloody || entry.isSacrifice || entry.isKara || entry.isRisk) continue;
@@ -510,14 +509,13 @@ public class GameStateManager : MonoBehaviour
 
     public bool AddToDicePool(int symbolIndex)
     {
-        var config = symbolConfig;
-        if (config == null || symbolIndex >= config.entries.Length) return false;
+        if (symbolConfig == null || symbolIndex >= symbolConfig.entries.Length) return false;
 
         int currentCopies = GetCopyCount(symbolIndex);
         // Three copies is the hard cap for a face, matching the cap in GetShopPrice.
         if (currentCopies >= 3) return false;
 
-        var baseEntry = config.entries[symbolIndex];
+        var baseEntry = symbolConfig.entries[symbolIndex];
         int baseWeight = GetBaseWeight(baseEntry);
 
         playerPool.Add(new PlayerDiceEntry(symbolIndex, baseWeight, currentCopies + 1));
@@ -533,9 +531,8 @@ public class GameStateManager : MonoBehaviour
 
     public int GetShopPrice(int symbolIndex)
     {
-        var config = symbolConfig;
         // An index outside the config cannot be bought.
-        if (config == null || symbolIndex < 0 || symbolIndex >= config.entries.Length) return -1;
+        if (symbolConfig == null || symbolIndex < 0 || symbolIndex >= symbolConfig.entries.Length) return -1;
 
         int copies = GetCopyCount(symbolIndex);
         // Copies already owned pick the price: with { 5, 12, 25 } the second copy costs 12. -1

@@ -22,10 +22,6 @@ public class ReelSelector : MonoBehaviour
         reel = GetComponent<SlotReel>();
     }
 
-    private void Start()
-    {
-    }
-
     /// <summary>
     /// Создаёт невидимую кнопку-перекрытие с именем "ClickArea"
     /// поверх Viewport.

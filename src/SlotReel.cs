@@ -374,9 +374,8 @@ public class SlotReel : MonoBehaviour
         for (float t = Time.deltaTime; t < half + Time.deltaTime; t += Time.deltaTime)
         {
             float cur = Mathf.Lerp(bouncePixels, 0f, Mathf.Clamp01(t / half));
-            // This is the same as cur - prev, which moves the cells back up by the amount the
-            // bounce has shrunk.
-            MovePoolRaw(-(prev - cur));
+            // Moves the cells back up by the amount the bounce has shrunk.
+            MovePoolRaw(cur - prev);
             prev = cur;
             yield return null;
         }
@@ -407,13 +406,11 @@ public class SlotReel : MonoBehaviour
 
     private void RecycleIfNeeded()
     {
-        // viewportH — высота viewport-маски = visibleCells * cellHeight
         // Ячейки движутся вниз; ячейка рециклится, когда
-        //   pos.y - cellHeight <= -(viewportH + cellHeight)   (низ ячейки опустился ниже порога)
-        float viewportH  = visibleCells * cellHeight;
+        //   pos.y - cellHeight <= -(viewportHeight + cellHeight)   (низ ячейки опустился ниже порога)
         // With a 360 px window a cell is moved once its bottom edge reaches -480, that is once it
         // has left the mask entirely, so the jump is never seen and the pool still covers the top.
-        float removeBelow = -(viewportH + cellHeight); // порог на одну ячейку ниже окна
+        float removeBelow = -(viewportHeight + cellHeight); // порог на одну ячейку ниже окна
 
         for (int i = 0; i < poolSize; i++)
         {

@@ -595,7 +595,7 @@ public class TutorialController : MonoBehaviour
     {
         isTyping = true;
         var chunks = SplitIntoChunks(value);
-        var sb = new System.Text.StringBuilder();
+        var sb = new StringBuilder();
         for (int i = 0; i < chunks.Count; i++)
         {
             if (i > 0) sb.Append(' ');

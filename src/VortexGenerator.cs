@@ -172,11 +172,11 @@ public class VortexGenerator : MonoBehaviour
 
             // вертикальный радиус меньше горизонтального — иллюзия наклона
             // тоннеля, из-за чего кольца выглядят эллиптическими и сходятся к дну
-            float ringRadiusY = tunnelRadius * scale * verticalSquash;
+            float ringRadiusY = ringRadius * verticalSquash;
 
             // Центр каждого кольца сдвигается по прямой к дну
             // пропорционально (1 - scale): чем мельче кольцо, тем ближе оно к точке схода.
-            Vector2 ringCenter = new Vector2(horizontalShift, -funnelHeight) * (1f - scale);
+            Vector2 ringCenter = VanishingPoint * (1f - scale);
 
             // The floor keeps deep rings readable. With maxFontSize 30 and scale 0.37 the raw size
             // is about 11, which is above minFontSize 5, so it is kept.
