@@ -340,12 +340,12 @@ public class CombinationSystem : MonoBehaviour
         for (int i = 0; i < luckyFaces.Count; i++)
             allIndices[i] = luckyFaces[i].diceIndex;
 
-        // эвент на лаки харфе
+        // смешанная комбинация удачи: пара или тройка разных чисел
         var type = luckyFaces.Count >= 3
             ? CombinationFoundEvent.CombinationType.LuckyTripleMixed
             : CombinationFoundEvent.CombinationType.LuckyPairMixed;
 
-        // публикуем событие с костяхамм, которые в комбо
+        // публикуем событие с костями, которые в комбо
         EventBus.Publish(new CombinationFoundEvent
         {
             Type = type,

@@ -333,7 +333,7 @@ public class CritSlotReel : MonoBehaviour
     private IEnumerator BounceRoutine()
     {
         if (bouncePixels <= 0) yield break;
-        // Stays Decelerating while this runs, and Idle is set by the caller only after the bounce
+        // Stays Bouncing while this runs, and Idle is set by the caller only after the bounce
         // returns.
         State = ReelState.Bouncing;
 

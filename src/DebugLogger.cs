@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Расширенный DebugLogger для Этапа 2.
-/// Выводит все события шага 2 + сохраняет предыдущие.
+/// Расширенный DebugLogger.
+/// Выводит в лог события раунда, бросков, комбинаций, критов и дней.
 /// Подключается как компонент к любому GameObject в сцене.
 /// </summary>
 public class DebugLogger : MonoBehaviour
@@ -13,7 +13,6 @@ public class DebugLogger : MonoBehaviour
     /// </summary>
     private void OnEnable()
     {
-        // Подписки Этапа 2
         EventBus.Subscribe<RoundStartedEvent>(OnRoundStarted);
         EventBus.Subscribe<RerollAttemptedEvent>(OnRerollAttempted);
         EventBus.Subscribe<RerollExecutedEvent>(OnRerollExecuted);

@@ -211,7 +211,7 @@ public class CritResolvedEvent
     public bool IsBloodyLucky;   // true для удачной кости кровавого+удачного кубика
 }
 
-// --- Fast-version extended events ---
+// --- Crit spin and hand animation events ---
 
 public class CritSpinStartedEvent { }        // начало анимации крит-спина
 public class CritSpinCompletedEvent { }      // анимация крит-спина завершена

@@ -4,19 +4,19 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Главное меню: логотип + четыре пункта.
-/// MVP-старт: если экран выбора персонажа не назначен — «Classic Mode» сразу запускает забег
-/// первым персонажем с конфига и публикует CharacterConfirmedEvent. Когда экран выбора
-/// соберут — назначить characterSelectScreen, и старт пойдёт через BeginRun().
+/// Если экран выбора персонажа не назначен — «Classic Mode» сразу запускает забег
+/// первым персонажем с конфига и публикует CharacterConfirmedEvent; с назначенным
+/// characterSelectScreen старт идёт через экран выбора (BeginRun()).
 /// </summary>
 public class MainMenuUI : MonoBehaviour
 {
     [Header("Экраны")]
     [Tooltip("Корень главного меню (скрывается при переходе)")]
     public GameObject menuRoot;
-    [Tooltip("Экран выбора персонажа. ПУСТО = MVP-режим: старт сразу персонажем по умолчанию")]
+    [Tooltip("Экран выбора персонажа. ПУСТО = старт сразу персонажем по умолчанию")]
     public GameObject characterSelectScreen;
 
-    [Header("MVP: старт без выбора персонажа")]
+    [Header("Старт без выбора персонажа")]
     [Tooltip("Конфиг персонажей — для мгновенного старта, когда экран выбора не назначен")]
     public CharacterConfig characterConfig;
     [Tooltip("Id стартового персонажа. Пусто = первый в конфиге")]
@@ -89,7 +89,7 @@ public class MainMenuUI : MonoBehaviour
     }
 
     /// <summary>
-    /// Начало забега: с экраном выбора — показать его; без (MVP) — стартовать сразу персонажем
+    /// Начало забега: с экраном выбора — показать его; без него — стартовать сразу персонажем
     /// по умолчанию.
     /// </summary>
     public void BeginRun()
