@@ -34,8 +34,8 @@ public class CritSlotReel : MonoBehaviour
     public int labelFontSize = 28;
     public Color critColor = new Color(1f, 0.8f, 0f, 1f);   // жёлтый — crit
     public Color missColor = new Color(0.5f, 0.5f, 0.5f, 1f); // серый — miss
-    public int missDays = 0;   // Дни штрафа на этом барабане при промахе
-    public int critDays = 0;   // Дни штрафа на этом барабане при критическом условии
+    public int missDays = 0;   // Дни, которые BloodyLucky-барабан возвращает при промахе
+    public int critDays = 0;   // Дни, которые BloodyLucky-барабан возвращает при крите
     // Состояние
     public bool isBloodyLucky = false; // true когда барабан в режиме BloodyLucky
     public bool isRisk = false;

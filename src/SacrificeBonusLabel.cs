@@ -114,7 +114,7 @@ public class SacrificeBonusLabel : MonoBehaviour
 
     /// <summary>
     /// Анимирует полёт лейбла к цели, по прибытии вызывает onArrived и очищает лейбл.
-    /// Вызывается из SacrificeController для каждого канала.
+    /// Вызывается из HandScoreController для каждого канала.
     /// canvasLocalTargetPos — позиция цели в локальных координатах Canvas.
     /// </summary>
     public IEnumerator FlyToTarget(
