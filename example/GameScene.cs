@@ -127,7 +127,6 @@ public sealed class GameScene
         }
         s.Scorer.critMachine = s.CritMachine;
         s.Scorer.seniorDice = s.SeniorDice;
-        s.Scorer.canvasRT = canvasRT;
         s.SeniorDice.slotMachine = s.SlotMachine;
 
         // Tutorial with its pulsing frames (switched-off Images)

@@ -342,7 +342,7 @@ public class CritSlotMachineController : MonoBehaviour
     // ── Полёт число в UI ─────────────────────────────────────────────────────
 
     // Работает и с RectTransform (SymbolText), и с Transform (Viewport) — конвертит в canvas-координаты.
-    Vector2 GetCanvasPosition(Transform target)
+    public Vector2 GetCanvasPosition(Transform target)
     {
         RectTransform rt = target as RectTransform ?? target.GetComponent<RectTransform>();
         if (rt == null) return Vector2.zero;

@@ -19,8 +19,6 @@ public class HandScoreController : MonoBehaviour
     public SeniorDiceSystem seniorDice;
     [Tooltip("Лейблы бонуса жертвы, по одному на барабан")]
     public SacrificeBonusLabel[] sacrificeLabels;
-    [Tooltip("RectTransform Canvas — для полёта бонусов жертвы в поле очков")]
-    public RectTransform canvasRT;
 
     [Header("Поля подсчёта")]
     [Tooltip("Базовые очки")]
@@ -157,11 +155,14 @@ public class HandScoreController : MonoBehaviour
             SetText(scoreText, baseScore.ToString());
             yield return new WaitForSeconds(addDelay);
         }
+        // Бонусы летят в центр поля очков (координаты Canvas крит-машины)
+        Vector2 scoreFieldPos = critMachine != null && critMachine.canvasRT != null && scoreText != null
+            ? critMachine.GetCanvasPosition(scoreText.transform) : Vector2.zero;
         foreach (var label in sacrificeLabels ?? new SacrificeBonusLabel[0])
         {
             if (label == null || label.CurrentBonus <= 0) continue;
             int reel = label.reelIndex;
-            yield return label.FlyToTarget(CanvasPosition(scoreText), () =>
+            yield return label.FlyToTarget(scoreFieldPos, () =>
             {
                 baseScore += state.GetSacrificeBonus(reel);
                 state.ResetSacrifice(reel);
@@ -275,16 +276,5 @@ public class HandScoreController : MonoBehaviour
     private static void SetText(Text text, string value)
     {
         if (text != null) text.text = value;
-    }
-
-    // Центр поля в локальных координатах Canvas — цель полёта бонуса жертвы
-    private Vector2 CanvasPosition(Text target)
-    {
-        if (target == null || canvasRT == null) return Vector2.zero;
-        Vector3[] corners = new Vector3[4];
-        target.rectTransform.GetWorldCorners(corners);
-        Vector3 center = (corners[0] + corners[2]) * 0.5f;
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRT, new Vector2(center.x, center.y), null, out Vector2 local);
-        return local;
     }
 }
